@@ -78,8 +78,8 @@ namespace BRIMEVEL
             string path = "";
             WriteLogFile(true, false, "");
             //-- Get path = parent directory of BRIMEVEL.exe (a good way)
-            parentDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-            parentDir = parentDir.Substring(6);
+            parentDir = new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath;
+            parentDir = Path.GetDirectoryName(parentDir);
             //--
             string s = ECOPS.ToString();
             //************ Call Different Functions According to Different ECOPS (Combo Box SelectedIndex Value) *************//
@@ -399,6 +399,16 @@ namespace BRIMEVEL
 
         static void WriteLogFile(bool bHeader,bool bData,string nStatus)
         {
+            if (!bLogging)
+                return;
+            using (StreamWriter sw = File.AppendText(LogFilePath))
+            {
+                // A header marks the start of each SetECOPowerScheme call, a data line one step of it.
+                if (bHeader)
+                    sw.WriteLine("******** " + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + " ********");
+                if (bData)
+                    sw.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " " + nStatus);
+            }
         }
     }
 }
