@@ -30,6 +30,25 @@ namespace Tests
         }
 
         [Fact]
+        public void VendorPlanThatFailsToActivateIsNotMarkedCurrent()
+        {
+            string plan = Path.Combine(Path.GetDirectoryName(typeof(CECO).Assembly.Location), "BRIMEVEL", "Movie.eps");
+            File.Move(plan, plan + ".missing");
+            try
+            {
+                CECO.SetECOPowerScheme(CECO.EnumECOPS.ECO_MOVIE);
+            }
+            finally
+            {
+                File.Move(plan + ".missing", plan);
+            }
+            Assert.Equal(CECO.GUID_BALANCED, CECO.GuidCurrentECOPowerScheme);
+
+            CECO.SetECOPowerScheme(CECO.EnumECOPS.ECO_MOVIE);
+            Assert.Equal((int)CECO.EnumECOPS.ECO_MOVIE, CECO.GetDefaultPowerScheme());
+        }
+
+        [Fact]
         public void DisableRestoresTheUserDefault()
         {
             CECO.SetECOPowerScheme(CECO.EnumECOPS.ECO_GAMMING);

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.IO;
 using System.Reflection;
@@ -297,14 +298,19 @@ namespace BRIMEVEL
                         break;
                 }
             }
-            // Written whether or not activation succeeded.
+            // Still failing after the retries: the exception keeps the caller from marking the plan
+            // as current.
+            if (ret != 0)
+                throw new Win32Exception((int)ret);
             WriteLogFile(false, true, "Set Power Scheme Active success!!");
             //******* Delete Previous used ECO PowerScheme ********//
-            if ((GuidPreviousECOPowerScheme == Guid_ECO_GAMMING) ||
+            // The remembered user default is never deleted, so ECO_DISABLE can still restore it.
+            if ((GuidPreviousECOPowerScheme != GuidUserDefaultPowerscheme) &&
+                ((GuidPreviousECOPowerScheme == Guid_ECO_GAMMING) ||
                  (GuidPreviousECOPowerScheme == GUID_ECO_MOVIE) ||
                  (GuidPreviousECOPowerScheme == GUID_ECO_PRESENTATION) ||
                  (GuidPreviousECOPowerScheme == GUID_ECO_OFFICE) ||
-                 (GuidPreviousECOPowerScheme == GUID_ECO_TURBOBATTERY))
+                 (GuidPreviousECOPowerScheme == GUID_ECO_TURBOBATTERY)))
             {
                 WriteLogFile(false, true, "Delete ECO Power Scheme");
                 uint retdelete = PowerDeleteScheme(IntPtr.Zero, ref (GuidPreviousECOPowerScheme));
@@ -336,6 +342,8 @@ namespace BRIMEVEL
             {
                 ret = PowerSetActiveScheme(IntPtr.Zero, ref (guidOfWindowsPS));
             }
+            if (ret != 0)
+                throw new Win32Exception((int)ret);
             //******************************//
         }
         // *********************************************//
