@@ -82,9 +82,8 @@ namespace BRIMEVEL
             parentDir = new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath;
             parentDir = Path.GetDirectoryName(parentDir);
             //--
-            string s = ECOPS.ToString();
             //************ Call Different Functions According to Different ECOPS (Combo Box SelectedIndex Value) *************//
-            switch (s)
+            switch (ECOPS.ToString())
             {
                 // *** ECO Functions to select Source Path from Gaming Saver ***//
                 case "ECO_GAMMING":
@@ -333,7 +332,6 @@ namespace BRIMEVEL
         // ********** A Procedure to Active Windows Default Power Scheme ***********//
         public static void ActiveWindowsDefaultPowerScheme(Guid guidOfWindowsPS)
         {
-            IntPtr Guidptr = IntPtr.Zero;
             //**** Setting PowerScheme active ***//
             uint ret = PowerSetActiveScheme(IntPtr.Zero, ref (guidOfWindowsPS));
             // The same retry as in ActiveECOPowerScheme, written as one loop: the first call plus
@@ -405,7 +403,7 @@ namespace BRIMEVEL
                 return 9;
         }
 
-        static void WriteLogFile(bool bHeader,bool bData,string nStatus)
+        static void WriteLogFile(bool bHeader,bool bData,string strStatus)
         {
             if (!bLogging)
                 return;
@@ -415,7 +413,7 @@ namespace BRIMEVEL
                 if (bHeader)
                     sw.WriteLine("******** " + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + " ********");
                 if (bData)
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " " + nStatus);
+                    sw.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " " + strStatus);
             }
         }
     }
